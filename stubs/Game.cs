@@ -17,10 +17,7 @@ namespace Landfall.TABS
         GameObject[] m_gameObjects;
         RendererMaterialWrapper[] m_materials;
 
-        public class RendererMaterialWrapper
-        {
-            public Renderer m_renderer;
-        }
+        public class RendererMaterialWrapper { }
 
         // Only the left copy gets the material data and an indexer; the mirror copy keeps the model's
         // own materials, which is what the plugin repairs.
@@ -30,7 +27,7 @@ namespace Landfall.TABS
             var left = Object.Instantiate(m_model, unitRoot);
             m_gameObjects = m_wornOnBothSides ? new[] { left, Object.Instantiate(m_model, unitRoot) } : new[] { left };
             m_materials = left.GetComponentsInChildren<Renderer>(true)
-                .Select(r => new RendererMaterialWrapper { m_renderer = r }).ToArray();
+                .Select(r => new RendererMaterialWrapper()).ToArray();
             left.AddComponent<LodGroupMaterialIndexer>();
             return m_gameObjects;
         }
