@@ -220,7 +220,7 @@ namespace 镜像修复模组
                 }
 
                 // 6. 最关键修复：重建 LodGroupMaterialIndexer
-                var newIndexer = mirrorObject.AddComponent<LodGroupMaterialIndexer>();
+                mirrorObject.AddComponent<LodGroupMaterialIndexer>();
 
                 LogVerbose($"成功修复镜像装备颜色: {mirrorObject.name}");
             }
