@@ -138,8 +138,8 @@ namespace 镜像修复模组
                 }
 
                 // 3. 获取调色板
-                var paletteDatabase = ContentDatabase.Instance().GetUnitEditorColorPalette();
-                if (paletteDatabase == null)
+                var palette = ContentDatabase.Instance().GetUnitEditorColorPalette();
+                if (palette == null)
                 {
                     Log("无法获取调色板", true);
                     return;
@@ -173,22 +173,22 @@ namespace 镜像修复模组
                         if (colorIndex >= propData.m_colors.Length)
                             break;
 
-                        int colorIdx = propData.m_colors[colorIndex];
+                        int paletteIndex = propData.m_colors[colorIndex];
                         // When m_isTeamColor is shorter than m_colors or missing, the extra slots
                         // are treated as normal palette colours.
                         bool isTeam = (colorIndex < isTeamColor.Length) ? isTeamColor[colorIndex] : false;
 
                         // 如果颜色索引为 -1，跳过
-                        if (colorIdx < 0)
+                        if (paletteIndex < 0)
                         {
                             // 保持空，不设置材质
                         }
                         else if (!isTeam)
                         {
                             // 普通颜色
-                            if (colorIdx >= 0 && colorIdx < paletteDatabase.Colors.Length)
+                            if (paletteIndex >= 0 && paletteIndex < palette.Colors.Length)
                             {
-                                var colorData = paletteDatabase.Colors[colorIdx];
+                                var colorData = palette.Colors[paletteIndex];
                                 if (colorData.m_material != null)
                                     mats[i] = colorData.m_material;
                             }
@@ -196,9 +196,9 @@ namespace 镜像修复模组
                         else
                         {
                             // 队伍颜色
-                            if (colorIdx >= 0 && colorIdx < paletteDatabase.TeamColors.Length)
+                            if (paletteIndex >= 0 && paletteIndex < palette.TeamColors.Length)
                             {
-                                var teamColorData = paletteDatabase.TeamColors[colorIdx];
+                                var teamColorData = palette.TeamColors[paletteIndex];
                                 var teamMat = teamColorData.GetMaterial(team);
                                 if (teamMat != null)
                                     mats[i] = teamMat;
