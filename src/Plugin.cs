@@ -176,7 +176,7 @@ namespace 镜像修复模组
                         int paletteIndex = propData.m_colors[colorIndex];
                         // When m_isTeamColor is shorter than m_colors or missing, the extra slots
                         // are treated as normal palette colours.
-                        bool isTeam = (colorIndex < isTeamColor.Length) ? isTeamColor[colorIndex] : false;
+                        bool isTeam = colorIndex < isTeamColor.Length && isTeamColor[colorIndex];
 
                         // 如果颜色索引为 -1，跳过
                         if (paletteIndex < 0)
@@ -186,7 +186,7 @@ namespace 镜像修复模组
                         else if (!isTeam)
                         {
                             // 普通颜色
-                            if (paletteIndex >= 0 && paletteIndex < palette.Colors.Length)
+                            if (paletteIndex < palette.Colors.Length)
                             {
                                 var colorData = palette.Colors[paletteIndex];
                                 if (colorData.m_material != null)
@@ -196,7 +196,7 @@ namespace 镜像修复模组
                         else
                         {
                             // 队伍颜色
-                            if (paletteIndex >= 0 && paletteIndex < palette.TeamColors.Length)
+                            if (paletteIndex < palette.TeamColors.Length)
                             {
                                 var teamColorData = palette.TeamColors[paletteIndex];
                                 var teamMat = teamColorData.GetMaterial(team);
